@@ -14,7 +14,7 @@ namespace PDFtoImage
         private static string ghostScriptVersion = "8.60";
         private static string argumentToGS = "-dNOPAUSE -sDEVICE=jpeg -r300 \"-o{0}_%d.jpg\" \"{1}\"";
         private static string ghostScriptBinPath = string.Empty;
-        private static string gsVersionPath = (Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).Substring(6) + "\\gsversion.ini";
+        private static string gsVersionPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\gsversion.ini";
         private static int Main(string[] args)
         {
             try
