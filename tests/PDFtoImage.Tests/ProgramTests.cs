@@ -62,6 +62,10 @@ namespace PDFtoImage.Tests
             {
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(folder, "out", page)).Take(2));
             }
+
+            File.WriteAllText(Path.Combine(folder, "bad.pdf"), "garbage");
+            Assert.Equal(255, Run(folder, out log, Path.Combine(folder, "bad.pdf"), Path.Combine(folder, "out")));
+            Assert.Contains("Ghostscript exit code: 1, Source:" + Path.Combine(folder, "bad.pdf"), log);
         }
 
         [Fact]
@@ -110,6 +114,14 @@ namespace PDFtoImage.Tests
 
             Assert.Contains(message + " html", File.ReadAllText(LogFile(dllFolder, "HTMLTOPDF_")));
             Assert.Contains(message + " plain", File.ReadAllText(LogFile(dllFolder, string.Empty)));
+
+            //a log folder that cannot be created, then a log file that cannot be written, still let the program finish
+            string folder = NewFolder(), log;
+            File.WriteAllText(Path.Combine(folder, "Log(s)"), string.Empty);
+            Assert.Equal(255, Run(folder, out log, Path.Combine(folder, "missing.pdf"), Path.Combine(folder, "out")));
+            File.Delete(Path.Combine(folder, "Log(s)"));
+            Directory.CreateDirectory(LogFile(folder, string.Empty));
+            Assert.Equal(255, Run(folder, out log, Path.Combine(folder, "missing.pdf"), Path.Combine(folder, "out")));
         }
     }
 }

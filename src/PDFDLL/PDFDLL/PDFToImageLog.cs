@@ -8,6 +8,8 @@ namespace PDFtoImage
     public class Log
     {
         private static string LOGPATH = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log(s)\\";
+        [ThreadStatic]
+        private static bool bIsLoggingError; //set while an error of the log itself is logged, so that it is not logged again
 
         /// <summary> 
         /// Write the log into text file 
@@ -47,7 +49,12 @@ namespace PDFtoImage
             }
             catch (Exception e)
             {
-                WriteLog("Error from Create Directory:" + e.Message, strLogFor);
+                if (!bIsLoggingError)
+                {
+                    bIsLoggingError = true;
+                    WriteLog("Error from Create Directory:" + e.Message, strLogFor);
+                    bIsLoggingError = false;
+                }
             }
         }
 
@@ -71,7 +78,12 @@ namespace PDFtoImage
             }
             catch (Exception e)
             {
-                WriteLog("Error from Write File:" + e.Message, strLogFor);
+                if (!bIsLoggingError)
+                {
+                    bIsLoggingError = true;
+                    WriteLog("Error from Write File:" + e.Message, strLogFor);
+                    bIsLoggingError = false;
+                }
             }
 
         }

@@ -66,6 +66,11 @@ namespace PDFtoImage
                         testProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                         testProcess.Start();
                         testProcess.WaitForExit();
+                        if (testProcess.ExitCode != 0)
+                        {
+                            Log.WriteLog("Ghostscript exit code: " + testProcess.ExitCode + ", Source:" + sourceFile + ", Destination:" + destinationFilePath, string.Empty);
+                            return -1;
+                        }
 
                         return 0;
                     }
