@@ -59,16 +59,16 @@ namespace PDFtoImage
                         }
 
                         string strConvertArgument = string.Format(argumentToGS, destinationFilePath, sourceFile);
-                        Process testProcess = new Process();
-                        testProcess.StartInfo.FileName = ghostScriptBinPath;
-                        testProcess.StartInfo.Arguments = strConvertArgument;
-                        testProcess.StartInfo.CreateNoWindow = true;
-                        testProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                        testProcess.Start();
-                        testProcess.WaitForExit();
-                        if (testProcess.ExitCode != 0)
+                        Process ghostScriptProcess = new Process();
+                        ghostScriptProcess.StartInfo.FileName = ghostScriptBinPath;
+                        ghostScriptProcess.StartInfo.Arguments = strConvertArgument;
+                        ghostScriptProcess.StartInfo.CreateNoWindow = true;
+                        ghostScriptProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                        ghostScriptProcess.Start();
+                        ghostScriptProcess.WaitForExit();
+                        if (ghostScriptProcess.ExitCode != 0)
                         {
-                            Log.WriteLog("Ghostscript exit code: " + testProcess.ExitCode + ", Source:" + sourceFile + ", Destination:" + destinationFilePath, string.Empty);
+                            Log.WriteLog("Ghostscript exit code: " + ghostScriptProcess.ExitCode + ", Source:" + sourceFile + ", Destination:" + destinationFilePath, string.Empty);
                             return -1;
                         }
 
